@@ -1,0 +1,82 @@
+using System;
+using System.Text;
+using RALMEDEX.DASLib.Communication;
+
+namespace RALMEDEX.DASLib.Command
+{
+    namespace TDAS
+    {
+        class QueryFlashClearCommandString : CommandString
+        {
+            protected override string _CommandDescription
+            {
+                get { return "FLASH CLEAR?"; }
+            }
+
+            protected override string _CommandString
+            {
+                get { return "FLASH CLEAR?"; }
+            }
+
+            public QueryFlashClearCommandString()
+            {
+                RackCommand = false;
+                ExpectsData = true;
+            }
+        }
+
+        /// <summary>
+        /// Asks module 0 whether its flash clear has finished.
+        /// </summary>
+        public class QueryFlashClear : CommandBase
+        {
+            public QueryFlashClear(ICommunication sock)
+                : base(sock)
+            {
+                TDASCommandPacketBase cmd = new TDASCommandPacketBase(new QueryFlashClearCommandString());
+                cmd.ModuleIndex = 0;
+                cmd.RebuildBytes = true;
+                cmd.RackCommand = false;
+                baseCommand = cmd;
+            }
+
+            public QueryFlashClear(ICommunication sock, int msTimeout)
+                : base(sock, msTimeout)
+            {
+                TDASCommandPacketBase cmd = new TDASCommandPacketBase(new QueryFlashClearCommandString());
+                cmd.ModuleIndex = 0;
+                cmd.RebuildBytes = true;
+                cmd.RackCommand = false;
+                baseCommand = cmd;
+            }
+
+            public bool Done
+            {
+                get
+                {
+                    if (null == _responseData)
+                        ProcessData();
+
+                    // Done is true only when the trimmed reply is exactly "Y". If there is no
+                    // reply, _responseData stays null and Done returns false.
+                    return (_responseData == "Y");
+                }
+            }
+
+            protected override void ProcessData()
+            {
+                TDASCommandPacketBase resp = baseResponse as TDASCommandPacketBase;
+                if (null == resp)
+                    return;
+
+                string response = System.Text.Encoding.ASCII.GetString(resp.ToBytes());
+                string start = "FLASH: CLEAR? ";
+                int start_index = response.IndexOf(start);
+                int end_index = response.LastIndexOf("\r\n");
+                // The slice covers the text between "FLASH: CLEAR? " and the last CRLF. If the
+                // marker is missing, the start index becomes -1 plus the marker length.
+                _responseData = response.Substring(start_index + start.Length, end_index - start_index - start.Length);
+            }
+        }
+    }
+}

@@ -1,0 +1,3 @@
+namespace RALMEDEX.DASLib.Command.TDAS
+{
+}
