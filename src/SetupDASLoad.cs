@@ -234,7 +234,7 @@ namespace RALMEDEX.DASLib.Command
             }
         }
 
-        public class SetupDASLoad : CommandBase
+        public partial class SetupDASLoad : CommandBase
         {
             public enum ARMMode { WAIT, TAPE, DIAGW } //SED-1036 - added 'DIAGW'
             public enum TriggerModes { GT, LT };
