@@ -1,0 +1,32 @@
+using System;
+using RALMEDEX.DASLib.Command.TDAS;
+using RALMEDEX.DASLib.StandIn;
+
+// Runs DASLib's commands against the rack stand-in and prints what each returns.
+class Program
+{
+    static void Main()
+    {
+        var rack = new TdasRackStandIn("TDAS-0042", 2);
+
+        var serial = new QuerySerialNumber(rack);
+        serial.SyncExecute();
+        Console.WriteLine("Rack serial: " + serial.SerialNumber);
+
+        var modules = new QueryModules(rack);
+        modules.SyncExecute();
+        for (int i = 0; i < modules.ModuleIndices.Length; i++)
+        {
+            Console.WriteLine("Module {0}: serial {1}, {2}, input power {3} V, firmware {4}", modules.ModuleIndices[i],
+                modules.SerialNumbers[i], modules.DownloadData[i], modules.ModuleInputPowers[i], modules.FirmwareVersions[i]);
+        }
+
+        var memory = new QueryMemoryCommand(rack) { ModuleIndex = 0 };
+        memory.SyncExecute();
+        Console.WriteLine("Module 0 memory: {0} bytes, {1} available", memory.TotalRamBytes, memory.AvailableRamBytes);
+
+        var aaf = new QueryAAFMax(rack) { ModuleIndex = 0 };
+        aaf.SyncExecute();
+        Console.WriteLine("Module 0 AAF maximum: {0} Hz", aaf.AAFMax);
+    }
+}
