@@ -28,5 +28,18 @@ class Program
         var aaf = new QueryAAFMax(rack) { ModuleIndex = 0 };
         aaf.SyncExecute();
         Console.WriteLine("Module 0 AAF maximum: {0} Hz", aaf.AAFMax);
+
+        new SetupClear(rack) { ModuleIndex = 0 }.SyncExecute();
+        new SetupDASLoad(rack)
+        {
+            ModuleIndex = 0, ArmMode = SetupDASLoad.ARMMode.TAPE, SampleRate = 10000, HardwareAAFilter = 3000,
+            PreTriggerSeconds = 0.05, PostTriggerSeconds = 0.2, TriggerType = SetupDASLoad.TriggerTypes.LV,
+            TriggerChannel = 1, TriggerLevelADC = 500, TestId = "DEMO 1", TestConfig = "example sled test"
+        }.SyncExecute();
+        var setup = new SetupDASRead(rack) { ModuleIndex = 0 };
+        setup.SyncExecute();
+        Console.WriteLine("Module 0 DAS setup: {0} at {1} Hz, AAF {2} Hz, {3} s pre, {4} s post, {5} trigger on channel {6} at {7}, test {8} ({9})",
+            setup.ArmMode, setup.ActualSampleRate, setup.HardwareFilter, setup.PreTriggerTimeInSeconds, setup.PostTriggerTimeInSeconds,
+            setup.TriggerType, setup.TriggerChannel, setup.TriggerLevelADC, setup.TestID, setup.TestConfig);
     }
 }

@@ -191,9 +191,8 @@ namespace RALMEDEX.DASLib.Command.TDAS
                 // lands here, because IndexOf returns -1 and the +1 makes it 0.
                 if (terminator < 0)
                 {
-                    // Length-1 drops the final character of the last token, e.g. a trailing "xyz"
-                    // comes out as "xy".
-                    terminator = data.Length - 1;
+                    // The last token runs to the end of the input.
+                    terminator = data.Length;
                 }
                 splitData.Add(data.Substring(0, terminator));
                 // When the terminator is at or past the last character, the remaining input is

@@ -64,7 +64,7 @@ namespace RALMEDEX.DASLib.Command.TDAS
                 // fail to parse it.
                 if (value > 9)
                 {
-                    throw new Exception("ModuleIndex must be <10 for this command" + ModuleIndex.ToString());
+                    throw new Exception("ModuleIndex must be <10 for this command: " + value.ToString());
                 }
                 // Assigning a module always turns off RackCommand.
                 _moduleIndex = value.ToString()[0];
