@@ -44,8 +44,6 @@ namespace RALMEDEX.DASLib.Command.TDAS
             }
             set
             {
-                // The packet is not marked RebuildBytes, so a change made after the bytes were
-                // first built may not reach the wire.
                 _mdCommand.SampleRate = value.ToString();
             }
         }
@@ -65,11 +63,14 @@ namespace RALMEDEX.DASLib.Command.TDAS
         public MonitorData(ICommunication sock) : base(sock)
         {
             base.baseCommand = new TDASCommandPacketBase(new MonitorDataCommandString());
+            // Rebuilt on each send, so rates set after construction reach the wire.
+            _command.RebuildBytes = true;
         }
 
         public MonitorData(ICommunication sock, int msTimeout) : base(sock, msTimeout)
         {
             base.baseCommand = new TDASCommandPacketBase(new MonitorDataCommandString());
+            _command.RebuildBytes = true;
         }
         public void Execute()
         {
