@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using RALMEDEX.DASLib.Command.TDAS;
 using RALMEDEX.DASLib.StandIn;
 
@@ -41,5 +42,32 @@ class Program
         Console.WriteLine("Module 0 DAS setup: {0} at {1} Hz, AAF {2} Hz, {3} s pre, {4} s post, {5} trigger on channel {6} at {7}, test {8} ({9})",
             setup.ArmMode, setup.ActualSampleRate, setup.HardwareFilter, setup.PreTriggerTimeInSeconds, setup.PostTriggerTimeInSeconds,
             setup.TriggerType, setup.TriggerChannel, setup.TriggerLevelADC, setup.TestID, setup.TestConfig);
+
+        new RackArm(rack) { ArmState = RackArm.ArmStates.NOW }.SyncExecute();
+        PrintArmStatus(rack);
+        new RackTriggerCommand(rack).SyncExecute();
+        PrintArmStatus(rack);
+
+        var available = new QueryDataAvailable(rack) { ModuleIndex = 0 };
+        available.SyncExecute();
+        Console.WriteLine("Module 0 data: event {0}, {1} pre-trigger and {2} post-trigger samples, downloaded: {3}",
+            available.eventCodes[0], available.PreTriggerSamples, available.PostTriggerSamples, available.IsDownloaded);
+
+        var download = new Download(rack) { ModuleIndex = 0, ChannelIndex = 1, FirstPoint = 0, LastPoint = available.PreTriggerSamples + available.PostTriggerSamples - 1 };
+        download.SyncExecute();
+        short[] samples = download.GetData();
+        Console.WriteLine("Channel 1: {0} of {1} bytes, first samples {2}", 2 * samples.Length, download.GetExpectedBytes(), string.Join(" ", samples.Take(5)));
+
+        new ClearDataAvailable(rack) { ModuleIndex = 0 }.SyncExecute();
+        var cleared = new QueryDataAvailable(rack) { ModuleIndex = 0 };
+        cleared.SyncExecute();
+        Console.WriteLine("Module 0 downloaded: " + cleared.IsDownloaded);
+    }
+
+    static void PrintArmStatus(TdasRackStandIn rack)
+    {
+        var status = new QueryArmStatus(rack);
+        status.SyncExecute();
+        Console.WriteLine("Arm status: {0}, start record {1}, trigger {2}", status.Status, status.StartRecord, status.HardwareTrigger);
     }
 }

@@ -146,9 +146,9 @@ namespace RALMEDEX.DASLib.Command
 
                 int start_index = response.IndexOf("ARM: SETUP LOAD");
                 int end_index = response.LastIndexOf("\r\n");
-                // Seven characters are skipped from "ARM: SETUP LOAD", leaving "TUP LOAD..." plus
-                // the rest of the line. This is the same offset that SetupDASLoad uses.
-                _responseData = response.Substring(start_index + 7, end_index - start_index - 7);
+                // The five characters of "ARM: " are skipped, leaving "SETUP LOAD..." plus the rest
+                // of the line.
+                _responseData = response.Substring(start_index + 5, end_index - start_index - 5);
             }
         }
     }

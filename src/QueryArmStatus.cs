@@ -120,6 +120,9 @@ namespace RALMEDEX.DASLib.Command
                             case "SR":
                                 _startRecord = 0 != (vals[1] != "N" ? 1 : 0);
                                 break;
+                            case "LT":
+                                _levelTrigger = 0 != (vals[1] != "N" ? 1 : 0);
+                                break;
                         }
                     }
                     else
