@@ -363,8 +363,9 @@ namespace RALMEDEX.DASLib.StandIn
 
         /// <summary>
         /// Pre-test readings of a channel: an analog setup gives gain, mV per count, zero, offset,
-        /// std devs, excitation, insertion and shunt deltas; a squib setup its resistance and the
-        /// voltage and current scales, zeros and std devs. Zeros come from the first samples.
+        /// std devs, excitation (N for a half bridge, else P), the delta of a 1 mV per volt of
+        /// excitation insertion and the shunt target; a squib setup its resistance and the voltage
+        /// and current scales, zeros and std devs. Zeros come from the first samples.
         /// </summary>
         static string ChannelRead(Module m, int channel)
         {

@@ -59,8 +59,12 @@ namespace DASLib.Tests
             Assert.Equal(command[0], response[0]);
             Assert.Equal("4300", response[1][0]);
 
-            string[] log = File.ReadAllLines(Path.Combine(Directory.GetCurrentDirectory(), "logs", "TDAScomm.log"))
-                .Where(l => l.Contains("(" + rack.ConnectString + ") [" + sequence + "] ")).ToArray();
+            string text;
+            using (var file = new FileStream(Path.Combine("logs", "TDAScomm.log"), FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            {
+                text = new StreamReader(file).ReadToEnd();
+            }
+            string[] log = text.Split("\r\n").Where(l => l.Contains("(" + rack.ConnectString + ") [" + sequence + "] ")).ToArray();
             Assert.Equal(2, log.Length);
             Assert.EndsWith("] 1?F1", log[0].TrimEnd('\0'));
             Assert.EndsWith("] 4300", log[1]);
