@@ -374,14 +374,12 @@ namespace RALMEDEX.DASLib.StandIn
             {
                 return "ERR no channel setup";
             }
-            double[] zero = Enumerable.Range(0, ZeroWindow).Select(k => (double)Signal(m.Index, channel, k)).ToArray();
-            double average = zero.Average();
-            double deviation = Math.Sqrt(zero.Average(v => (v - average) * (v - average)));
+            double average, deviation;
+            Window(m, channel, 0, out average, out deviation);
             if (setup[0].StartsWith("S"))
             {
-                double[] current = Enumerable.Range(ZeroWindow, ZeroWindow).Select(k => (double)Signal(m.Index, channel, k)).ToArray();
-                double currentAverage = current.Average();
-                double currentDeviation = Math.Sqrt(current.Average(v => (v - currentAverage) * (v - currentAverage)));
+                double currentAverage, currentDeviation;
+                Window(m, channel, ZeroWindow, out currentAverage, out currentDeviation);
                 return string.Join(" ", SquibOhms(m, channel), (m.InputPower * 1000 / 32767).ToString("F6"), average.ToString("F3"),
                     deviation.ToString("F3"), (double.Parse(setup[6]) * 1000 / 32767).ToString("F6"), currentAverage.ToString("F3"),
                     currentDeviation.ToString("F3"));
@@ -396,6 +394,14 @@ namespace RALMEDEX.DASLib.StandIn
             return string.Join(" ", gain.ToString("F1"), mvPerCount.ToString("F6"), zeroCounts, (average * mvPerCount).ToString("F3"),
                 (deviation / gain).ToString("F3"), excitation.ToString("F2") + (setup[1][0] == 'H' ? "N" : "P"), zeroCounts,
                 deviation.ToString("F3"), (int)Math.Round(excitation / mvPerCount), shuntDelta);
+        }
+
+        static void Window(Module m, int channel, int first, out double average, out double deviation)
+        {
+            double[] values = Enumerable.Range(first, ZeroWindow).Select(k => (double)Signal(m.Index, channel, k)).ToArray();
+            double mean = values.Average();
+            average = mean;
+            deviation = Math.Sqrt(values.Average(v => (v - mean) * (v - mean)));
         }
 
         /// <summary>
