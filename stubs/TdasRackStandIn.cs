@@ -272,12 +272,13 @@ namespace RALMEDEX.DASLib.StandIn
                 case "SS":
                     return string.Join(" ", targets.SelectMany(m => Sample(m, Enumerable.Range(0, Channels).ToArray())));
                 case "MD":
+                    int interval = int.Parse(tokens[1]);
                     _monitoring = new Monitoring
                     {
                         Module = first,
                         Channels = tokens[2].Select(c => c - '0').ToArray(),
-                        IntervalMs = int.Parse(tokens[1]),
-                        NextLineMs = _clock.ElapsedMilliseconds + int.Parse(tokens[1])
+                        IntervalMs = interval,
+                        NextLineMs = _clock.ElapsedMilliseconds + interval
                     };
                     return args;
                 case "Q":
