@@ -5,6 +5,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.Linq;
 using System.Net;
 using System.Text;
@@ -114,6 +115,22 @@ namespace RALMEDEX.DASLib.StandIn
             string text = Encoding.ASCII.GetString(data, 24, data.Length - 24);
             int end = text.IndexOf("\r\n");
             text = end >= 0 ? text.Substring(0, end) : text.TrimEnd('\0');
+            // The rack reads and writes numbers with a '.' decimal point, whatever the caller's
+            // culture.
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+            try
+            {
+                Handle(text);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+        }
+
+        void Handle(string text)
+        {
             lock (_lock)
             {
                 List<Module> targets = Modules;
@@ -195,11 +212,10 @@ namespace RALMEDEX.DASLib.StandIn
 
         static string Echo(string phrase, string args)
         {
-            // The squib test parsers start the value len(command) + 2 past the ':', whatever
-            // the channel number, so the colon is followed by that much blank space.
+            // The squib tests echo the command with a ':' after it, then its channel.
             if (phrase.StartsWith("TS"))
             {
-                return (phrase + " " + args).Trim() + ":" + new string(' ', phrase.Length);
+                return (phrase + ": " + args).Trim();
             }
             string echo;
             return Echoes.TryGetValue(phrase, out echo) ? echo : phrase;

@@ -80,6 +80,36 @@ namespace DASLib.Tests
         }
 
         [Fact]
+        public void ReadsModulePowerWithADecimalPointUnderACommaCulture()
+        {
+            var rack = new TdasRackStandIn("RK-7732", 1);
+            rack.Modules[0].InputPower = 11.5;
+            CommaCulture.Run(() =>
+            {
+                var modules = new QueryModules(rack);
+                modules.SyncExecute();
+                Assert.Equal(new[] { 11.5 }, modules.ModuleInputPowers);
+            });
+        }
+
+        [Fact]
+        public void RepliesWithoutTheEchoOrAPayloadAreReadNotSliced()
+        {
+            var error = Assert.ThrowsAny<Exception>(() => new QuerySerialNumber(new OneReplyLink("ERR 3 busy\r\n")).SyncExecute());
+            Assert.Equal("ERR 3 busy", error.Message);
+            var blank = new QuerySerialNumber(new OneReplyLink("?N\r\n"));
+            blank.SyncExecute();
+            Assert.Equal("", blank.SerialNumber);
+
+            var memory = new QueryMemoryCommand(new OneReplyLink("?M \r\n")) { ModuleIndex = 0 };
+            memory.SyncExecute();
+            Assert.Throws<InvalidOperationException>(() => memory.TotalRamBytes);
+
+            var refused = Assert.ThrowsAny<Exception>(() => new QueryTestPrepare(new OneReplyLink("ERR 5\r\n")) { ModuleIndex = 0 }.SyncExecute());
+            Assert.Equal("ERR 5", refused.Message);
+        }
+
+        [Fact]
         public void LogWriteFailureGoesToTheHandler()
         {
             string blocker = Path.GetTempFileName();

@@ -82,9 +82,11 @@ namespace RALMEDEX.DASLib.Command.TDAS
             TDASCommandPacketBase commandBase = baseCommand as TDASCommandPacketBase;
             int commandStart = dataReceived.IndexOf(commandBase.GetCommandString(0));
             int endIndex = dataReceived.LastIndexOf("\r\n");
-            // The +1 skips the single character that follows the echoed command.
+            // The +1 skips the single character that follows the echoed command. A reply without
+            // the echo is all payload, and an echo with nothing after it gives "".
             int length = commandBase.GetCommandString(0).Length + 1;
-            this._responseData = dataReceived.Substring(commandStart + length, (endIndex - commandStart) - length).TrimStart(new char[0]);
+            int from = commandStart < 0 ? 0 : commandStart + length;
+            this._responseData = dataReceived.Substring(from, Math.Max(endIndex - from, 0)).TrimStart(new char[0]);
             // The check ignores case and leading whitespace. The exception leaves _responseData
             // set, so later reads return the error text without throwing.
             if (this._responseData.ToLower().Trim().StartsWith("err"))

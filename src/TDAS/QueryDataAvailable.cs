@@ -110,9 +110,9 @@ namespace RALMEDEX.DASLib.Command.TDAS
             {
                 if (_eventCodes == null)
                 {
-                    // Only "Y" or "D" replies are parsed. For any other reply this returns null
-                    // and parsing is retried on the next read.
-                    if (ResponseData.StartsWith("Y") || ResponseData.StartsWith("D"))
+                    // Only "Y" or "D" replies are parsed. For any other reply, or none, this returns
+                    // null and parsing is retried on the next read.
+                    if (ResponseData != null && (ResponseData.StartsWith("Y") || ResponseData.StartsWith("D")))
                     {
                         // Token layout used here: [1] pre-trigger samples, [2] post-trigger
                         // samples, [4] event code. Fewer than five tokens throws

@@ -90,7 +90,7 @@ namespace RALMEDEX.DASLib.Command.TDAS
                 // bytes.
                 _availableRamBytes = Convert.ToUInt64((double)0.9 * ParseDouble(tokens[1]));
             }
-            else
+            else if (tokens.Length == 1)
             {
                 //FREE IS NOT IN THE RESPONSE!
                 _availableRamBytes = Convert.ToUInt64((double)0.9 * TotalRamBytes);
@@ -100,8 +100,7 @@ namespace RALMEDEX.DASLib.Command.TDAS
         public QueryMemoryCommand(ICommunication sock)  : base(sock)
         {
             TDASCommandPacketBase cPacket = new TDASCommandPacketBase(new QueryMemoryCommandString());
-            // This constructor sends the query to one module, while the timeout constructor marks
-            // it as a rack command.
+            // Both constructors send the query to one module.
             cPacket.RackCommand = false;
             cPacket.RebuildBytes = true;
             this.baseCommand = cPacket;
@@ -110,7 +109,7 @@ namespace RALMEDEX.DASLib.Command.TDAS
         public QueryMemoryCommand(ICommunication sock, int msTimeout) : base(sock,msTimeout)
         {
             TDASCommandPacketBase cPacket = new TDASCommandPacketBase(new QueryMemoryCommandString());
-            cPacket.RackCommand = true;
+            cPacket.RackCommand = false;
             cPacket.RebuildBytes = true;
             this.baseCommand = cPacket;
         }

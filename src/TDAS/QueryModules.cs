@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using RALMEDEX.DASLib.Command.TDAS;
 using RALMEDEX.DASLib.Command;
@@ -103,8 +104,8 @@ namespace RALMEDEX.DASLib.Command.TDAS
                     }
                     double power;
                     // A power that cannot be parsed is stored as 0.0, which keeps the lists
-                    // index-aligned.
-                    if (double.TryParse(tokens[3], out power))
+                    // index-aligned. The rack writes a '.' decimal point whatever the culture.
+                    if (double.TryParse(tokens[3], CultureInfo.InvariantCulture, out power))
                     {
                         _modulePowers.Add(power);
                     }

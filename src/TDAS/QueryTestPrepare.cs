@@ -95,10 +95,13 @@ namespace RALMEDEX.DASLib.Command.TDAS
             int iStart = strResponse.IndexOf(EXPECTED_RESPONSE);
 			int iEnd = strResponse.LastIndexOf( "\r\n" );
 
+			// A reply without the echo, such as an error line, is kept whole; one without the
+			// terminator gives "".
+			int iFrom = iStart < 0 ? 0 : iStart + EXPECTED_RESPONSE.Length;
 			_responseData =
 					strResponse.Substring(
-						  iStart + EXPECTED_RESPONSE.Length,
-						  iEnd - iStart - EXPECTED_RESPONSE.Length
+						  iFrom,
+						  Math.Max( iEnd - iFrom, 0 )
 							 );
 
             // Only a reply starting with Y, in any case, after trimming counts as on; anything

@@ -161,7 +161,8 @@ namespace RALMEDEX.DASLib.Command.TDAS
             if (commandStream.Length < CDB_SIZE)
             {
                 // Pads with zeros to 536 bytes. Content past 536 is not truncated, but AddCommand
-                // limits command text to 512 bytes, which fits after the 24-byte header.
+                // limits command text to 508 bytes, which fits after the 24-byte header and the
+                // 4 address bytes.
                 commandStream.Write(new byte[CDB_SIZE - (int)(commandStream.Length)], 0, CDB_SIZE - (int)(commandStream.Length));
             }
 
@@ -268,8 +269,9 @@ namespace RALMEDEX.DASLib.Command.TDAS
                                 break;
                             }
                         }
-                        // Copies 1076 bytes from the delimiter; if that delimiter lies past the
-                        // loop's length check, the copy can overrun the buffer and throw.
+                        // Copies 1076 bytes from the delimiter once they have all arrived.
+                        if (Bytes.Length - _curOffset < MDB_BLOCK.DMA_BLOCK_SIZE)
+                            break;
                         ms.Write(Bytes, _curOffset, MDB_BLOCK.DMA_BLOCK_SIZE);
                         _curOffset += MDB_BLOCK.DMA_BLOCK_SIZE;
                         buff = ms.ToArray();
@@ -302,7 +304,7 @@ namespace RALMEDEX.DASLib.Command.TDAS
                 }
                 return PacketState.NEED_MORE_DATA;
             }
-            else if (Encoding.ASCII.GetString(Bytes).IndexOf("\r\n") > 0)
+            else if (Encoding.ASCII.GetString(Bytes).IndexOf("\r\n") >= 0)
             {
                 return PacketState.PACKET_COMPLETE;
             }
@@ -341,9 +343,9 @@ namespace RALMEDEX.DASLib.Command.TDAS
             {
                 sum += c.Length;
             }
-            // Total command text, including CR LF, is limited to 512 bytes so header plus commands
-            // fit in the 536-byte block.
-            if (sum > MAX_CMD_SIZE)
+            // Total command text, including CR LF, is limited to 512 bytes less the 4 address
+            // bytes, so header, address and commands fit in the 536-byte block.
+            if (sum > MAX_CMD_SIZE - 4)
             {
                 throw new CommandPacketException(CommandPacketException.ERROR_CODES.TOO_MANY_BYTES, CommandPacketException.ERROR_CODES.TOO_MANY_BYTES.ToString());
             }

@@ -1,5 +1,6 @@
 using RALMEDEX.DASLib.Communication;
 using System;
+using System.Globalization;
 using System.Text;
 
 namespace RALMEDEX.DASLib.Command.TDAS
@@ -180,21 +181,21 @@ namespace RALMEDEX.DASLib.Command.TDAS
                             // do nothing
                             break;
                         case ResponseFields.gain:
-                            // Double.Parse and int.Parse use the current culture and throw on
-                            // malformed tokens, aborting the rest of the parse.
-                            _gain = Double.Parse(fields[x]);
+                            // Doubles are read with a '.' decimal point whatever the culture. A
+                            // malformed token throws, aborting the rest of the parse.
+                            _gain = Double.Parse(fields[x], CultureInfo.InvariantCulture);
                             break;
                         case ResponseFields.mvADCScaleFactor:
-                            _mvScaleFactorADC = Double.Parse(fields[x]);
+                            _mvScaleFactorADC = Double.Parse(fields[x], CultureInfo.InvariantCulture);
                             break;
                         case ResponseFields.zeroMvInADC:
                             _zeroMvADC = int.Parse(fields[x]);
                             break;
                         case ResponseFields.offsetInMV:
-                            _sensorOffsetMv = Double.Parse(fields[x]);
+                            _sensorOffsetMv = Double.Parse(fields[x], CultureInfo.InvariantCulture);
                             break;
                         case ResponseFields.stdDevInADC:
-                            _stdDevGain1ADC = Double.Parse(fields[x]);
+                            _stdDevGain1ADC = Double.Parse(fields[x], CultureInfo.InvariantCulture);
                             break;
                         case ResponseFields.excitation:
                             {
@@ -213,7 +214,7 @@ namespace RALMEDEX.DASLib.Command.TDAS
                                 // throwing.
                                 try
                                 {
-                                    Excitation = Double.Parse(excitationText);
+                                    Excitation = Double.Parse(excitationText, CultureInfo.InvariantCulture);
                                 }
                                 catch (Exception)
                                 {
@@ -227,7 +228,7 @@ namespace RALMEDEX.DASLib.Command.TDAS
                             _zeroAverageADCValue = int.Parse(fields[x]);
                             break;
                         case ResponseFields.zeroStdDevADC:
-                            _zeroStdDevAtGainADC = Double.Parse(fields[x]);
+                            _zeroStdDevAtGainADC = Double.Parse(fields[x], CultureInfo.InvariantCulture);
                             break;
                         case ResponseFields.voltageInsertionDelta:
                             _voltageInsertionDeltaADC = int.Parse(fields[x]);

@@ -21,8 +21,7 @@ namespace RALMEDEX.DASLib.Command.TDAS
         }
 
         /// <summary>
-        /// The value is applied to the packet. The command string is set to true whether the value
-        /// is true or false.
+        /// The value is applied to the packet and its command string.
         /// </summary>
         public Boolean RackCommand
         {
@@ -30,7 +29,7 @@ namespace RALMEDEX.DASLib.Command.TDAS
             set
             {
                 (this.baseCommand as TDASCommandPacketBase).RackCommand = value;
-                _commandString.RackCommand = true;
+                _commandString.RackCommand = value;
             }
         }
 

@@ -1,5 +1,6 @@
 using RALMEDEX.DASLib.Communication;
 using System;
+using System.Globalization;
 using System.Text;
 
 namespace RALMEDEX.DASLib.Command.TDAS
@@ -57,9 +58,7 @@ namespace RALMEDEX.DASLib.Command.TDAS
         public int ChannelIndex
         {
             get { return _commandString.ChannelIndex; }
-            // Stores half of the given value with integer division, so setting 7 sends 3 and
-            // reading back returns 3, not 7.
-            set { _commandString.ChannelIndex = value/2; }
+            set { _commandString.ChannelIndex = value; }
         }
 
         public int ModuleIndex
@@ -126,8 +125,8 @@ namespace RALMEDEX.DASLib.Command.TDAS
 
                 Double result;
                 // A reply that does not parse as a number leaves the resistance at its previous
-                // value, NaN when nothing has been parsed yet.
-                if (Double.TryParse(ResponseData, out result))
+                // value, NaN when nothing has been parsed yet. The rack writes a '.' decimal point.
+                if (Double.TryParse(ResponseData, CultureInfo.InvariantCulture, out result))
                 {
                     _resistanceOhms = result;
                 }

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Text;
 using RALMEDEX.DASLib.Communication;
 
@@ -89,7 +90,7 @@ namespace RALMEDEX.DASLib.Command.TDAS
                 // i should be pointing to index of TSA: 
                 // then end the response string at /r/n   
                 // returning just the responses between these
-                var i = respStr.IndexOf(":");
+                var i = respStr.IndexOf(baseCmd.GetCommandString(0) + ":");
                 var j = respStr.LastIndexOf("\r\n");
                 var promptIndex = baseCmd.GetCommandString(0).Length + 2;
                 // Trimming removes the outer spaces only, so a double space between values still
@@ -102,8 +103,8 @@ namespace RALMEDEX.DASLib.Command.TDAS
                 {
                     double result;
                     // An entry that does not parse becomes NaN, which keeps the array positions
-                    // aligned with the reply order.
-                    bool success = Double.TryParse(resistanceList[x], out result);
+                    // aligned with the reply order. The rack writes a '.' decimal point.
+                    bool success = Double.TryParse(resistanceList[x], CultureInfo.InvariantCulture, out result);
                     if (success == true)
                     {
                         _resistanceOhms[x] = result;

@@ -1,6 +1,7 @@
 using RALMEDEX.DASLib;
 using RALMEDEX.DASLib.Communication;
 using System;
+using System.Globalization;
 using System.Text;
 
 namespace RALMEDEX.DASLib.Command.TDAS
@@ -210,27 +211,27 @@ namespace RALMEDEX.DASLib.Command.TDAS
                             // do nothing
                             break;
                         case ResponseFields.measuredOhms:
-                            // Double.Parse is culture-sensitive, and one bad token throws and
-                            // stops the rest of the fields from being parsed.
-                            _measuredOhms = Double.Parse(fields[x]);
+                            // The rack writes a '.' decimal point whatever the culture. One bad
+                            // token throws and stops the rest of the fields from being parsed.
+                            _measuredOhms = Double.Parse(fields[x], CultureInfo.InvariantCulture);
                             break;
                         case ResponseFields.voltageScaleFactorMv:
-                            _voltageScaleFactorMv = Double.Parse(fields[x]);
+                            _voltageScaleFactorMv = Double.Parse(fields[x], CultureInfo.InvariantCulture);
                             break;
                         case ResponseFields.voltagePreZero:
-                            _voltagePreZero = Double.Parse(fields[x]);
+                            _voltagePreZero = Double.Parse(fields[x], CultureInfo.InvariantCulture);
                             break;
                         case ResponseFields.voltageStdDevInADC:
-                            _voltageStdDevADC = Double.Parse(fields[x]);
+                            _voltageStdDevADC = Double.Parse(fields[x], CultureInfo.InvariantCulture);
                             break;
                         case ResponseFields.currentScaleFactorMv:
-                            _currentScaleFactorMv = Double.Parse(fields[x]);
+                            _currentScaleFactorMv = Double.Parse(fields[x], CultureInfo.InvariantCulture);
                             break;
                         case ResponseFields.currentPreZero:
-                            _currentPreZero = Double.Parse(fields[x]);
+                            _currentPreZero = Double.Parse(fields[x], CultureInfo.InvariantCulture);
                             break;
                         case ResponseFields.currentStdDevInADC:
-                            _currentStdDevADC = Double.Parse(fields[x]);
+                            _currentStdDevADC = Double.Parse(fields[x], CultureInfo.InvariantCulture);
                             break;
                     }
                 }

@@ -1,5 +1,6 @@
 using RALMEDEX.DASLib.Communication;
 using System;
+using System.Globalization;
 using System.Text;
 
 namespace RALMEDEX.DASLib.Command.TDAS
@@ -82,16 +83,17 @@ namespace RALMEDEX.DASLib.Command.TDAS
                 // i should be pointing to index of TSV: 
                 // then end the response string at /r/n   
                 // returning just the responses between these
-                var i = respStr.IndexOf(":");
+                var i = respStr.IndexOf(baseCmd.GetCommandString(0) + ":");
                 var j = respStr.LastIndexOf("\r\n");
-                // For "TSV" the value starts 5 characters past the colon: 3 for the command text
-                // plus 2.
+                // For "TSV" the value starts 5 characters past the start of "TSV:": 3 for the
+                // command text plus the colon and a space.
                 var promptIndex = baseCmd.GetCommandString(0).Length + 2;
                 _responseData = respStr.Substring(i + promptIndex, (j - i) - promptIndex).Trim();
 
-                // an unparsable response leaves the squib voltage unchanged
+                // an unparsable response leaves the squib voltage unchanged; the rack writes a '.'
+                // decimal point whatever the culture
                 Double result;
-                var isValid = Double.TryParse(ResponseData, out result);
+                var isValid = Double.TryParse(ResponseData, CultureInfo.InvariantCulture, out result);
                 if (isValid)
                 {
                     SquibVoltage = result;
