@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using RALMEDEX.DASLib.Command;
 using RALMEDEX.DASLib.Command.TDAS;
 using RALMEDEX.DASLib.StandIn;
 using Xunit;
@@ -107,6 +108,9 @@ namespace DASLib.Tests
             Assert.Equal(80, read.CapacitorDischargeFrequency);
             Assert.Equal("TOM 7", read.TestID);
             Assert.Equal("squib rig", read.TestConfig);
+            var unparsed = new SetupTOMDASRead(rack) { ModuleIndex = 0 };
+            unparsed.Execute(report => CommandReceiveAction.STOP_READING, null);
+            Assert.Equal(0.1, unparsed.PostTriggerTimeInSeconds);
 
             rack.Modules[1].SwitchState = "ARM";
             rack.Modules[1].SwitchFault = true;
@@ -148,7 +152,7 @@ namespace DASLib.Tests
             var squib = new SetupSquibLoad(rack)
             {
                 ModuleIndex = 1, ChannelNumber = 1, FireMode = SetupSquibLoad.FireModes.CapacitorDischarge,
-                MeasurementType = SetupSquibLoad.MeasurementTypes.Voltage, BypassCurrentFilter = true, VoltageFilter = false,
+                MeasurementType = SetupSquibLoad.MeasurementTypes.Voltage, BypassCurrentFilter = true, VoltageFilter = true,
                 DelayMS = 5, DurationMS = 2.5, SquibResistanceMin = 1.5, SquibResistanceMax = 3.5, OutputCurrent = 1.75,
                 UserChannelNumber = "SQ1", Location = "KNEE"
             };
@@ -159,6 +163,27 @@ namespace DASLib.Tests
             var ids = new ReadSensorIDs(rack) { ModuleIndex = 1 };
             ids.SyncExecute();
             Assert.Equal(rack.Modules[1].SensorIds, ids.IDs);
+        }
+
+        [Fact]
+        public void SetupsUseADecimalPointUnderACommaCulture()
+        {
+            var rack = new TdasRackStandIn("RK-2", 1);
+            CommaCulture.Run(() =>
+            {
+                new SetupTOMDASLoad(rack) { ModuleIndex = 0, PreTriggerSeconds = 0.02, PostTriggerSeconds = 0.1, PostADWaitTime = 2.5, TestId = "T", TestConfig = "C" }.SyncExecute();
+                var tom = new SetupTOMDASRead(rack) { ModuleIndex = 0 };
+                tom.SyncExecute();
+                Assert.Equal(new[] { 0.02, 0.1, 2.5, 80 }, new[] { tom.PreTriggerTimeInSeconds, tom.PostTriggerTimeInSeconds, tom.PostADWaitTime, tom.CapacitorDischargeFrequency });
+
+                Assert.EndsWith(" 5 1.0 350%10", WireText(new SetupChannelLoad(rack) { ModuleIndex = 0 }));
+                Assert.EndsWith(" 5 2.0 350%16.8", WireText(new SetupChannelLoad(rack) { ModuleIndex = 0, Gain = 2 }));
+                Assert.Equal("0SCL D1 5VLH 12.5 40 SQ SQ", WireText(new SetupDigitalLoad(rack) { ModuleIndex = 0, OutputMode = SetupDigitalLoad.OutputModes.VLH, DelayMS = 12.5, DurationMS = 40 }));
+                Assert.Equal("0SCL S1 FFFF 0 2.5 1.5 3.5 1.75 SQ SQ", WireText(new SetupSquibLoad(rack)
+                {
+                    ModuleIndex = 0, DurationMS = 2.5, SquibResistanceMin = 1.5, SquibResistanceMax = 3.5, OutputCurrent = 1.75
+                }));
+            });
         }
 
         [Theory]

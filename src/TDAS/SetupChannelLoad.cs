@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using RALMEDEX.DASLib.Communication;
@@ -94,11 +95,11 @@ namespace RALMEDEX.DASLib.Command.TDAS
 				}
 				// The target ADC counts are the fraction of full scale 32767, rounded; 0.10 gives
 				// 3277.
-				iTargetADC = System.Convert.ToInt32( ( 0.5 + 32767 * dShuntEMPercent ) );
+				iTargetADC = (int)( 0.5 + 32767 * dShuntEMPercent );
 
-				// The percent is printed with culture formatting and no fixed precision, so it can
-				// have many decimals.
-				return String.Format( "{0}%{1}", iShuntPosition, dShuntEMPercent * 100.0 );
+				// The percent is printed with a '.' decimal point whatever the culture and no fixed
+				// precision, so it can have many decimals.
+				return String.Format( CultureInfo.InvariantCulture, "{0}%{1}", iShuntPosition, dShuntEMPercent * 100.0 );
 			}
 			else
 			{
@@ -275,7 +276,7 @@ namespace RALMEDEX.DASLib.Command.TDAS
 			// the above generate SCL in the order that is correct for regular shunt mode
 
 			// a shunt resistance replacement value
-			double value = double.Parse( new string( _gain ) );
+			double value = double.Parse( new string( _gain ), CultureInfo.InvariantCulture );
 			
 			int iTargetADC;
 			
@@ -402,8 +403,7 @@ namespace RALMEDEX.DASLib.Command.TDAS
 			}
 			set
 			{
-				// This range allows 0, despite the message.
-				if( value < 0 || value > 8 )
+				if( value < 1 || value > 8 )
 				{
 					throw new Exception( "channel must be between 1 and 8" );
 				}
@@ -586,9 +586,9 @@ namespace RALMEDEX.DASLib.Command.TDAS
 		public double Gain
 		{
 			get
-			{ return double.Parse( new string( _commandString.Gain ) ); }
+			{ return double.Parse( new string( _commandString.Gain ), CultureInfo.InvariantCulture ); }
 			set
-			{ _commandString.Gain = string.Format( "{0:0.0}", value ).ToCharArray(); }
+			{ _commandString.Gain = string.Format( CultureInfo.InvariantCulture, "{0:0.0}", value ).ToCharArray(); }
 		}
 
 		/// <summary>
@@ -608,9 +608,9 @@ namespace RALMEDEX.DASLib.Command.TDAS
 		public double ShuntEUValue
 		{
 			get
-			{ return double.Parse( new string( _commandString.EquivalentShuntInEU ) ); }
+			{ return double.Parse( new string( _commandString.EquivalentShuntInEU ), CultureInfo.InvariantCulture ); }
 			set
-			{ _commandString.EquivalentShuntInEU = value.ToString( "F6" ).ToCharArray(); }
+			{ _commandString.EquivalentShuntInEU = value.ToString( "F6", CultureInfo.InvariantCulture ).ToCharArray(); }
 		}
 
 		/// <summary>
@@ -619,9 +619,9 @@ namespace RALMEDEX.DASLib.Command.TDAS
 		public double Sensitivity
 		{
 			get
-			{ return double.Parse( new string( _commandString.Sensitivity ) ); }
+			{ return double.Parse( new string( _commandString.Sensitivity ), CultureInfo.InvariantCulture ); }
 			set
-			{ _commandString.Sensitivity = value.ToString( "F6" ).ToCharArray(); }
+			{ _commandString.Sensitivity = value.ToString( "F6", CultureInfo.InvariantCulture ).ToCharArray(); }
 		}
 
 		/// <summary>

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using System.Linq;
 using RALMEDEX.DASLib.Command;
@@ -242,25 +243,25 @@ namespace RALMEDEX.DASLib.Command.TDAS
                         }
                         break;
                     case FIELDS.HardwareAAFilter:
-                        _hardwareFilter = float.Parse(currentToken);
+                        _hardwareFilter = float.Parse(currentToken, CultureInfo.InvariantCulture);
                         break;
                     case FIELDS.NumberOfTriggerSamples:
                         _numberOfTriggerSamples = int.Parse(currentToken);
                         break;
                     case FIELDS.OutputRate:
-                        _outputRate = double.Parse(currentToken);
+                        _outputRate = double.Parse(currentToken, CultureInfo.InvariantCulture);
                         break;
                     case FIELDS.PostADWaitTime:
-                        _postADWaitTime = double.Parse(currentToken);
+                        _postADWaitTime = double.Parse(currentToken, CultureInfo.InvariantCulture);
                         break;
                     case FIELDS.PostTriggerTimeInSeconds:
-                        _postTriggerTimeInSeconds = double.Parse(currentToken);
+                        _postTriggerTimeInSeconds = double.Parse(currentToken, CultureInfo.InvariantCulture);
                         break;
                     case FIELDS.PretriggerTimeInSeconds:
-                        _preTriggerTimeInSeconds = double.Parse(currentToken);
+                        _preTriggerTimeInSeconds = double.Parse(currentToken, CultureInfo.InvariantCulture);
                         break;
                     case FIELDS.SampleRate:
-                        _actualSampleRate = double.Parse(currentToken);
+                        _actualSampleRate = double.Parse(currentToken, CultureInfo.InvariantCulture);
                         break;
                     case FIELDS.TestDescription:
                         // All quote characters are removed, not just the outer ones.

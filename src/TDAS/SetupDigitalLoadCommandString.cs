@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Text;
 using RALMEDEX.DASLib.Command.TDAS;
 
@@ -57,8 +58,8 @@ namespace RALMEDEX.DASLib.Command.TDAS
         {
             // Produces " D<channel> <mode> <delay> <duration> <number> <location>", e.g. channel
             // 2, mode 5VHL, delay 10, duration 50.5 gives " D2 5VHL 10 50.5 SQ SQ". The leading
-            // space separates it from "SCL".
-            string strParameters = string.Format(" D{0} {1} {2} {3} {4} {5}", Channel, Mode, DelayMS, DurationMS, UserChannelNumber, UserChannelLocation);
+            // space separates it from "SCL". Numbers take a '.' decimal point whatever the culture.
+            string strParameters = string.Format(CultureInfo.InvariantCulture, " D{0} {1} {2} {3} {4} {5}", Channel, Mode, DelayMS, DurationMS, UserChannelNumber, UserChannelLocation);
 
             return Encoding.ASCII.GetBytes(strParameters);
         }

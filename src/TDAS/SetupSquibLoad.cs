@@ -1,5 +1,6 @@
 using RALMEDEX.DASLib.Communication;
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 
@@ -115,9 +116,9 @@ namespace RALMEDEX.DASLib.Command.TDAS
         public override byte[] GetParameters()
         {
             // Four mode characters are packed into one token after "S<channel>". With the defaults
-            // this gives " S1 FFFF 0 0 0 0 2 SQ SQ". The numbers use the current culture's "g"
-            // format, so a comma-decimal culture writes "2,5" instead of "2.5".
-            string parameters = string.Format(" S{0} {1}{2}{3}{4} {5:g} {6:g} {7:g} {8:g} {9:g} {10} {11}", Channel,
+            // this gives " S1 FFFF 0 0 0 0 2 SQ SQ". The numbers use the "g" format with a '.'
+            // decimal point whatever the culture.
+            string parameters = string.Format(CultureInfo.InvariantCulture, " S{0} {1}{2}{3}{4} {5:g} {6:g} {7:g} {8:g} {9:g} {10} {11}", Channel,
                 FireMode, MeasurementMode, CurrentFilterOption, VoltageFilterOption,
                 DelayMS, DurationMS, SquibResistanceMin, SquibResistanceMax, OutputCurrent,
                 UserChannelNumber, UserChannelLocation);
@@ -228,8 +229,8 @@ namespace RALMEDEX.DASLib.Command.TDAS
 
         public Boolean VoltageFilter
         {
-            // Uses the same 'B'/'F' letters as the current filter.
-            set { _commandString.VoltageFilterOption = (value == true ? 'B' : 'F'); }
+            // Uses the same 'B'/'F' letters as the current filter: true filters, false bypasses.
+            set { _commandString.VoltageFilterOption = (value == true ? 'F' : 'B'); }
         }
 
         public Double DelayMS

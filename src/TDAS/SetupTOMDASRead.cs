@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using RALMEDEX.DASLib.Communication;
 
 namespace RALMEDEX.DASLib.Command.TDAS
@@ -87,14 +88,14 @@ namespace RALMEDEX.DASLib.Command.TDAS
             }
         }
 
-        /// <summary>
-        /// This getter does not trigger parsing, so it returns 0 until another property or
-        /// ProcessData has run.
-        /// </summary>
         public double PostTriggerTimeInSeconds
         {
             get
             {
+                if (_responseData == null)
+                {
+                    ProcessData();
+                }
                 return _postTriggerTimeInSeconds;
             }
         }
@@ -243,24 +244,23 @@ namespace RALMEDEX.DASLib.Command.TDAS
                         }
                         break;
                     case FIELDS.HardwareAAFilter:
-                        // Parse uses the current culture, so a reply with '.' decimals fails or
-                        // misreads where the culture uses ',' as the separator.
-                        _hardwareFilter = float.Parse(s);
+                        // The rack writes a '.' decimal point whatever the culture.
+                        _hardwareFilter = float.Parse(s, CultureInfo.InvariantCulture);
                         break;
                     case FIELDS.OutputRate:
-                        _outputRate = double.Parse(s);
+                        _outputRate = double.Parse(s, CultureInfo.InvariantCulture);
                         break;
                     case FIELDS.PostADWaitTime:
-                        _postADWaitTime = double.Parse(s);
+                        _postADWaitTime = double.Parse(s, CultureInfo.InvariantCulture);
                         break;
                     case FIELDS.PostTriggerTimeInSeconds:
-                        _postTriggerTimeInSeconds = double.Parse(s);
+                        _postTriggerTimeInSeconds = double.Parse(s, CultureInfo.InvariantCulture);
                         break;
                     case FIELDS.PretriggerTimeInSeconds:
-                        _preTriggerTimeInSeconds = double.Parse(s);
+                        _preTriggerTimeInSeconds = double.Parse(s, CultureInfo.InvariantCulture);
                         break;
                     case FIELDS.SampleRate:
-                        _actualSampleRate = double.Parse(s);
+                        _actualSampleRate = double.Parse(s, CultureInfo.InvariantCulture);
                         break;
                     case FIELDS.TestDescription:
                         // Quotes are stripped so a quoted description such as "My Test" is stored
@@ -287,7 +287,7 @@ namespace RALMEDEX.DASLib.Command.TDAS
                         }
                         break;
                     case FIELDS.CapacitorDischargeFrequency:
-                        _capacitorDischargeFrequence = double.Parse(s);
+                        _capacitorDischargeFrequence = double.Parse(s, CultureInfo.InvariantCulture);
                         break;
                     default:
                         throw new NotSupportedException($"Unknown SDL parameter {f}");

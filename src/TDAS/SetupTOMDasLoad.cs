@@ -1,6 +1,7 @@
 namespace RALMEDEX.DASLib.Command.TDAS
 {
 	using System;
+	using System.Globalization;
 	using System.Text;
 	using System.Linq;
 
@@ -134,11 +135,12 @@ namespace RALMEDEX.DASLib.Command.TDAS
 			set
 			{
 				string testConfig = value;
-				// The config is cut to 240 characters first, but quoting can then add two more, so
-				// a long config containing a space still reaches the throw below.
-				if ( testConfig.Length > 240 )
+				// The config is cut before it is quoted, to 238 characters where the two quotes
+				// added below will make it 240.
+				int limit = ( testConfig.Contains( ' ' ) && !testConfig.StartsWith( "\"" ) ) ? 238 : 240;
+				if ( testConfig.Length > limit )
 				{
-					testConfig = testConfig.Substring( 0, 240 );
+					testConfig = testConfig.Substring( 0, limit );
 				}
 				if ( testConfig.Contains( ' ' ) && !testConfig.StartsWith( "\"" ) )
 				{
@@ -186,8 +188,8 @@ namespace RALMEDEX.DASLib.Command.TDAS
 		{
 			// Parameter order is fixed by position: arm mode, sample rate, output rate, filter,
 			// pre, post, wait, trigger, discharge, id, config. Reordering changes what the
-			// hardware reads. Numbers use the current culture's formatting.
-			String strCmd = string.Format(" {0} {1} {2} {3} {4} {5} {6} {7} {8} {9} {10}", 
+			// hardware reads. Numbers take a '.' decimal point whatever the culture.
+			String strCmd = string.Format(CultureInfo.InvariantCulture, " {0} {1} {2} {3} {4} {5} {6} {7} {8} {9} {10}", 
                 IsDummyArm ? "DIAGW" : ArmMode, 
                 SampleRate.ToString(), 
                 OutputRate, 
@@ -380,17 +382,17 @@ namespace RALMEDEX.DASLib.Command.TDAS
 						 baseResponse.ToBytes() 
 							);
 
-			// If the marker is missing, IndexOf returns -1 and the Substring below uses a wrong
-			// start or throws.
+			// A reply without the marker, such as an error line, is kept whole.
 			int iStart = strResponse.IndexOf( "SETUP: DAS LOAD" );
 			int nEnd = strResponse.LastIndexOf( "\r\n" );
 
 			// Skips 7 characters past the start of the marker, which is fewer than the marker's
 			// length, so part of the marker text stays in the response data.
+			int iFrom = iStart < 0 ? 0 : iStart + 7;
 			_responseData =
 				   strResponse.Substring(
-						 iStart + 7,
-						 nEnd - iStart - 7 
+						 iFrom,
+						 Math.Max( nEnd - iFrom, 0 )
 									);
 		}
 
@@ -405,7 +407,7 @@ namespace RALMEDEX.DASLib.Command.TDAS
 
 			// Any occurrence of ERR marks the response as failed, including one inside echoed text
 			// such as a test id.
-			if ( _responseData.Contains( "ERR" ) )
+			if ( _responseData != null && _responseData.Contains( "ERR" ) )
 				return true;
 
 			return false;
@@ -420,10 +422,11 @@ namespace RALMEDEX.DASLib.Command.TDAS
 			if ( null == _responseData )
 				ProcessData();
 
-			int i = ResponseData.IndexOf( "ERR" );
+			int i = ( ResponseData == null ) ? -1 : ResponseData.IndexOf( "ERR" );
 
+			// A reply that ends with "ERR" gives "".
 			if ( 0 <= i )
-				return ResponseData.Substring( i + 4, ResponseData.Length - 4 - i );
+				return ResponseData.Substring( Math.Min( i + 4, ResponseData.Length ) );
 
 			return "";
 		}
