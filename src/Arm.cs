@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using RALMEDEX.DASLib.Communication;
@@ -56,8 +57,8 @@ namespace RALMEDEX.DASLib.Command
 
             /// <summary>
             /// Sends the arm mode, the rack arm mode, the rate, the post-trigger time and the
-            /// post-AD wait, in that order. PostTriggerTimeInSeconds is appended with the current
-            /// culture's formatting.
+            /// post-AD wait, in that order. PostTriggerTimeInSeconds is written with a '.' decimal
+            /// point whatever the culture.
             /// </summary>
             public override byte[] GetParameters()
             {
@@ -69,7 +70,7 @@ namespace RALMEDEX.DASLib.Command
                 sb.Append(" ");
                 sb.Append(SampleRate.ToString());
                 sb.Append(" ");
-                sb.Append(PostTriggerTimeInSeconds);
+                sb.Append(PostTriggerTimeInSeconds.ToString(CultureInfo.InvariantCulture));
                 sb.Append(" ");
                 sb.Append(PostADWait);
                 return Encoding.ASCII.GetBytes(sb.ToString());
@@ -147,8 +148,9 @@ namespace RALMEDEX.DASLib.Command
                 int start_index = response.IndexOf("ARM: SETUP LOAD");
                 int end_index = response.LastIndexOf("\r\n");
                 // The five characters of "ARM: " are skipped, leaving "SETUP LOAD..." plus the rest
-                // of the line.
-                _responseData = response.Substring(start_index + 5, end_index - start_index - 5);
+                // of the line. A reply without that echo, such as an error line, is kept whole.
+                int from = start_index < 0 ? 0 : start_index + 5;
+                _responseData = response.Substring(from, Math.Max(end_index - from, 0));
             }
         }
     }

@@ -73,9 +73,10 @@ namespace RALMEDEX.DASLib.Command
                 string start = "FLASH: CLEAR? ";
                 int start_index = response.IndexOf(start);
                 int end_index = response.LastIndexOf("\r\n");
-                // The slice covers the text between "FLASH: CLEAR? " and the last CRLF. If the
-                // marker is missing, the start index becomes -1 plus the marker length.
-                _responseData = response.Substring(start_index + start.Length, end_index - start_index - start.Length);
+                // The slice covers the text between "FLASH: CLEAR? " and the last CRLF. A reply
+                // without the marker is kept whole, and one without a CRLF gives "".
+                int from = start_index < 0 ? 0 : start_index + start.Length;
+                _responseData = response.Substring(from, Math.Max(end_index - from, 0));
             }
         }
     }

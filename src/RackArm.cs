@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using RALMEDEX.DASLib.Communication;
@@ -93,10 +94,11 @@ namespace RALMEDEX.DASLib.Command
                 StringBuilder sb = new StringBuilder();
                 sb.Append(" ");
                 // The order is rate, then recording time, then channels, then the last parameter.
-                // This differs from the order of the property declarations.
-                sb.Append(SampleRate.ToString());
+                // This differs from the order of the property declarations. The doubles are
+                // written with a '.' decimal point whatever the culture.
+                sb.Append(SampleRate.ToString(CultureInfo.InvariantCulture));
                 sb.Append(" ");
-                sb.Append(RecordingTime.ToString());
+                sb.Append(RecordingTime.ToString(CultureInfo.InvariantCulture));
                 sb.Append(" ");
                 sb.Append(NumberOfChannels.ToString());
                 sb.Append(" ");
@@ -152,10 +154,11 @@ namespace RALMEDEX.DASLib.Command
                 string start = "FLASH: ";
                 int start_index = response.IndexOf(start);
                 int end_index = response.LastIndexOf("\r\n");
-                // Two characters beyond "FLASH: " are skipped as well. If the reply is shorter
-                // than that, Substring throws.
+                // Two characters beyond "FLASH: " are skipped as well. A reply without the marker
+                // is kept whole; one without a CRLF, or shorter than the skip, gives "".
                 int extra_size = start.Length + 2;
-                _responseData = response.Substring(start_index + extra_size, end_index - start_index - extra_size);
+                int from = start_index < 0 ? 0 : Math.Min(start_index + extra_size, response.Length);
+                _responseData = response.Substring(from, Math.Max(end_index - from, 0));
             }
         }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using RALMEDEX.DASLib.Communication;
@@ -149,15 +150,15 @@ namespace RALMEDEX.DASLib.Command
                 set
                 {
                     string quoteTestConfig = value;
-                    // The text is cut to 240 characters first and quoted afterwards. A config with
-                    // spaces that is 239 or 240 characters long becomes 241 or 242 characters once
-                    // quoted, and then the check below throws.
-                    if (quoteTestConfig.Length > 240)
+                    // The text is cut before it is quoted, to 238 characters where the two quotes
+                    // added below will make it 240.
+                    int limit = (quoteTestConfig.Contains(' ') && !quoteTestConfig.StartsWith("\"")) ? 238 : 240;
+                    if (quoteTestConfig.Length > limit)
                     {
                         // TRAC #36808 - Limit the user text field to 240 characters,
                         // which prevents problems with exceeding what can be written
                         // in the header/footer.
-                        quoteTestConfig = quoteTestConfig.Substring(0, 240);
+                        quoteTestConfig = quoteTestConfig.Substring(0, limit);
                     }
                     if ((quoteTestConfig.Contains(' ')) && (!quoteTestConfig.StartsWith("\"")))
                     {
@@ -207,13 +208,12 @@ namespace RALMEDEX.DASLib.Command
                 sb.Append(" ");
                 sb.Append(HardwareAAFilter);
                 sb.Append(" ");
-                // The doubles use the current culture's ToString. Under a culture with a comma
-                // decimal separator, 0.5 is sent as "0,5".
-                sb.Append(PreTriggerTimeInSeconds.ToString());
+                // The doubles are written with a '.' decimal point whatever the culture.
+                sb.Append(PreTriggerTimeInSeconds.ToString(CultureInfo.InvariantCulture));
                 sb.Append(" ");
-                sb.Append(PostTriggerTimeInSeconds.ToString());
+                sb.Append(PostTriggerTimeInSeconds.ToString(CultureInfo.InvariantCulture));
                 sb.Append(" ");
-                sb.Append(PostADWaitTime.ToString());
+                sb.Append(PostADWaitTime.ToString(CultureInfo.InvariantCulture));
                 sb.Append(" ");
                 sb.Append(TriggerType);
                 sb.Append(" ");
@@ -355,11 +355,12 @@ namespace RALMEDEX.DASLib.Command
 
                 string response = System.Text.Encoding.ASCII.GetString(baseResponse.ToBytes());
 
-                // The offset skips seven characters past the start of "SETUP: DAS LOAD". If the
-                // marker is absent, IndexOf returns -1 and the Substring arguments come out wrong.
+                // The offset skips seven characters past the start of "SETUP: DAS LOAD". A reply
+                // without that marker, such as an error line, is kept whole.
                 int start_index = response.IndexOf("SETUP: DAS LOAD");
                 int end_index = response.LastIndexOf("\r\n");
-                _responseData = response.Substring(start_index + 7, end_index - start_index - 7);
+                int from = start_index < 0 ? 0 : start_index + 7;
+                _responseData = response.Substring(from, Math.Max(end_index - from, 0));
             }
 
             public bool IsErrored()
@@ -367,7 +368,7 @@ namespace RALMEDEX.DASLib.Command
                 if (null == _responseData)
                     ProcessData();
 
-                if (_responseData.Contains("ERR"))
+                if (_responseData != null && _responseData.Contains("ERR"))
                     return true;
 
                 return false;
@@ -378,11 +379,11 @@ namespace RALMEDEX.DASLib.Command
                 if (null == _responseData)
                     ProcessData();
 
-                int startindex = ResponseData.IndexOf("ERR");
+                int startindex = (ResponseData == null) ? -1 : ResponseData.IndexOf("ERR");
                 // This returns the text four characters after the start of "ERR", which skips
-                // "ERR" plus one separator.
+                // "ERR" plus one separator; a reply that ends with "ERR" gives "".
                 if (startindex >= 0)
-                    return ResponseData.Substring(startindex + 4, ResponseData.Length - 4 - startindex);
+                    return ResponseData.Substring(Math.Min(startindex + 4, ResponseData.Length));
 
                 return "";
             }

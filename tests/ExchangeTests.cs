@@ -107,6 +107,9 @@ namespace DASLib.Tests
 
             var refused = Assert.ThrowsAny<Exception>(() => new QueryTestPrepare(new OneReplyLink("ERR 5\r\n")) { ModuleIndex = 0 }.SyncExecute());
             Assert.Equal("ERR 5", refused.Message);
+
+            var arm = Assert.ThrowsAny<Exception>(() => new ArmSetupLoad(new OneReplyLink("ERR 7 busy\r\n")).SyncExecute());
+            Assert.Equal("ERR 7 busy", arm.Message);
         }
 
         [Fact]

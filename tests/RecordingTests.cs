@@ -75,6 +75,14 @@ namespace DASLib.Tests
         }
 
         [Fact]
+        public void ArmSetupSendsADecimalPointUnderACommaCulture()
+        {
+            var armSetup = new ArmSetupLoad(new TdasRackStandIn("RK-7", 1)) { PostTriggerSeconds = 0.25 };
+            CommaCulture.Run(() => armSetup.SyncExecute());
+            Assert.Equal("SETUP LOAD TAPE SOLO 10000 0.25 0", armSetup.ResponseData);
+        }
+
+        [Fact]
         public void DownloadsTheRecordedSamples()
         {
             var rack = new TdasRackStandIn("RK-8", 2);

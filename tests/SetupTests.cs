@@ -57,6 +57,8 @@ namespace DASLib.Tests
             Assert.Throws<NotSupportedException>(() => load.HardwareAAFilter = 100);
             Assert.Throws<NotSupportedException>(() => load.NumberOfTriggerSamples = 0);
             Assert.Throws<OverflowException>(() => load.TestId = new string('x', 241));
+            load.TestConfig = "sled " + new string('x', 300);
+            Assert.Equal("\"sled " + new string('x', 233) + "\"", load.TestConfig);
 
             load.TestId = "T1";
             load.TestConfig = "C1";
@@ -171,6 +173,11 @@ namespace DASLib.Tests
             var rack = new TdasRackStandIn("RK-2", 1);
             CommaCulture.Run(() =>
             {
+                new SetupDASLoad(rack) { ModuleIndex = 0, PreTriggerSeconds = 0.05, PostTriggerSeconds = 0.25, PostADWaitTime = 1.5, TestId = "T", TestConfig = "C" }.SyncExecute();
+                var read = new SetupDASRead(rack) { ModuleIndex = 0 };
+                read.SyncExecute();
+                Assert.Equal(new[] { 0.05, 0.25, 1.5 }, new[] { read.PreTriggerTimeInSeconds, read.PostTriggerTimeInSeconds, read.PostADWaitTime });
+
                 new SetupTOMDASLoad(rack) { ModuleIndex = 0, PreTriggerSeconds = 0.02, PostTriggerSeconds = 0.1, PostADWaitTime = 2.5, TestId = "T", TestConfig = "C" }.SyncExecute();
                 var tom = new SetupTOMDASRead(rack) { ModuleIndex = 0 };
                 tom.SyncExecute();
