@@ -39,6 +39,7 @@ namespace DASLib.Tests
         [Fact]
         public void RunsPreTestChecks()
         {
+            using var culture = CommaCulture.Use();
             var rack = RackWithSetups();
             new TestPrepare(rack) { ModuleIndex = 0, On = true }.SyncExecute();
             var prepared = new QueryTestPrepare(rack) { ModuleIndex = 0 };
@@ -89,6 +90,7 @@ namespace DASLib.Tests
         [Fact]
         public void TestsSquibs()
         {
+            using var culture = CommaCulture.Use();
             var rack = RackWithSetups();
             rack.Modules[1].InputPower = 23.75;
 
@@ -103,35 +105,6 @@ namespace DASLib.Tests
             var supply = new TestSquibVoltage(rack) { ModuleIndex = 1 };
             supply.SyncExecute();
             Assert.Equal(23.75, supply.SquibVoltage);
-        }
-
-        [Fact]
-        public void ChecksReadTheRacksDecimalPointUnderACommaCulture()
-        {
-            var rack = RackWithSetups();
-            rack.Modules[1].InputPower = 23.75;
-            CommaCulture.Run(() =>
-            {
-                var read = new TestChannelRead(rack) { ModuleIndex = 0, ChannelIndex = 3 };
-                read.SyncExecute();
-                Assert.Equal(5000.0 / 32767, read.MvScaleFactorADC, 6);
-                Assert.Equal(5.0, read.Excitation);
-
-                var squib = new TestSquibChannelRead(rack) { ModuleIndex = 1, ChannelIndex = 2 };
-                squib.SyncExecute();
-                Assert.Equal(3.0, squib.MeasuredOhms);
-                Assert.Equal(1.5 * 1000 / 32767, squib.CurrentScaleFactorMv, 6);
-
-                var one = new TestSquib(rack) { ModuleIndex = 1, ChannelIndex = 0 };
-                one.SyncExecute();
-                Assert.Equal(1.5, one.ResistanceOhms);
-                var all = new TestSquibArray(rack) { ModuleIndex = 1 };
-                all.SyncExecute();
-                Assert.Equal(new[] { 1.5, double.NaN, 3.0, double.NaN }, all.ResistanceOhms);
-                var supply = new TestSquibVoltage(rack) { ModuleIndex = 1 };
-                supply.SyncExecute();
-                Assert.Equal(23.75, supply.SquibVoltage);
-            });
         }
 
         [Fact]

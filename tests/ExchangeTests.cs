@@ -14,6 +14,7 @@ namespace DASLib.Tests
         [Fact]
         public void IdentifiesTheRackAndItsModules()
         {
+            using var culture = CommaCulture.Use();
             var rack = new TdasRackStandIn("RK-7731", 3);
             rack.Modules[2].InputPower = 11.5;
             rack.Modules[2].Firmware = "4.07";
@@ -77,19 +78,6 @@ namespace DASLib.Tests
             var aaf = new QueryAAFMax(rack) { ModuleIndex = 5 };
             var error = Assert.ThrowsAny<Exception>(() => aaf.SyncExecute());
             Assert.Equal("ERR no module 5", error.Message);
-        }
-
-        [Fact]
-        public void ReadsModulePowerWithADecimalPointUnderACommaCulture()
-        {
-            var rack = new TdasRackStandIn("RK-7732", 1);
-            rack.Modules[0].InputPower = 11.5;
-            CommaCulture.Run(() =>
-            {
-                var modules = new QueryModules(rack);
-                modules.SyncExecute();
-                Assert.Equal(new[] { 11.5 }, modules.ModuleInputPowers);
-            });
         }
 
         [Fact]

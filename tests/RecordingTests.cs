@@ -28,6 +28,7 @@ namespace DASLib.Tests
         [Fact]
         public void ArmsStartsAndTriggersTheRack()
         {
+            using var culture = CommaCulture.Use();
             var rack = new TdasRackStandIn("RK-7", 2);
             LoadSetup(rack, 0, SetupDASLoad.TriggerTypes.LV);
             LoadSetup(rack, 1, SetupDASLoad.TriggerTypes.HW);
@@ -72,14 +73,6 @@ namespace DASLib.Tests
             unarmed.SyncExecute();
             Assert.Equal("N", unarmed.ResponseData);
             Assert.ThrowsAny<Exception>(() => new RackTriggerCommand(rack).SyncExecute());
-        }
-
-        [Fact]
-        public void ArmSetupSendsADecimalPointUnderACommaCulture()
-        {
-            var armSetup = new ArmSetupLoad(new TdasRackStandIn("RK-7", 1)) { PostTriggerSeconds = 0.25 };
-            CommaCulture.Run(() => armSetup.SyncExecute());
-            Assert.Equal("SETUP LOAD TAPE SOLO 10000 0.25 0", armSetup.ResponseData);
         }
 
         [Fact]

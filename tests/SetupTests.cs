@@ -19,6 +19,7 @@ namespace DASLib.Tests
         [Fact]
         public void LoadsADasSetupAndReadsItBack()
         {
+            using var culture = CommaCulture.Use();
             var rack = new TdasRackStandIn("RK-2", 2);
             new SetupClear(rack) { ModuleIndex = 1 }.SyncExecute();
             var load = new SetupDASLoad(rack)
@@ -87,6 +88,7 @@ namespace DASLib.Tests
         [Fact]
         public void LoadsATomSetupAndReadsTheSwitch()
         {
+            using var culture = CommaCulture.Use();
             var rack = new TdasRackStandIn("RK-3", 2);
             var load = new SetupTOMDASLoad(rack)
             {
@@ -133,6 +135,7 @@ namespace DASLib.Tests
         [Fact]
         public void LoadsChannelDigitalAndSquibSetups()
         {
+            using var culture = CommaCulture.Use();
             var rack = new TdasRackStandIn("RK-4", 2);
             var analog = new SetupChannelLoad(rack)
             {
@@ -167,37 +170,12 @@ namespace DASLib.Tests
             Assert.Equal(rack.Modules[1].SensorIds, ids.IDs);
         }
 
-        [Fact]
-        public void SetupsUseADecimalPointUnderACommaCulture()
-        {
-            var rack = new TdasRackStandIn("RK-2", 1);
-            CommaCulture.Run(() =>
-            {
-                new SetupDASLoad(rack) { ModuleIndex = 0, PreTriggerSeconds = 0.05, PostTriggerSeconds = 0.25, PostADWaitTime = 1.5, TestId = "T", TestConfig = "C" }.SyncExecute();
-                var read = new SetupDASRead(rack) { ModuleIndex = 0 };
-                read.SyncExecute();
-                Assert.Equal(new[] { 0.05, 0.25, 1.5 }, new[] { read.PreTriggerTimeInSeconds, read.PostTriggerTimeInSeconds, read.PostADWaitTime });
-
-                new SetupTOMDASLoad(rack) { ModuleIndex = 0, PreTriggerSeconds = 0.02, PostTriggerSeconds = 0.1, PostADWaitTime = 2.5, TestId = "T", TestConfig = "C" }.SyncExecute();
-                var tom = new SetupTOMDASRead(rack) { ModuleIndex = 0 };
-                tom.SyncExecute();
-                Assert.Equal(new[] { 0.02, 0.1, 2.5, 80 }, new[] { tom.PreTriggerTimeInSeconds, tom.PostTriggerTimeInSeconds, tom.PostADWaitTime, tom.CapacitorDischargeFrequency });
-
-                Assert.EndsWith(" 5 1.0 350%10", WireText(new SetupChannelLoad(rack) { ModuleIndex = 0 }));
-                Assert.EndsWith(" 5 2.0 350%16.8", WireText(new SetupChannelLoad(rack) { ModuleIndex = 0, Gain = 2 }));
-                Assert.Equal("0SCL D1 5VLH 12.5 40 SQ SQ", WireText(new SetupDigitalLoad(rack) { ModuleIndex = 0, OutputMode = SetupDigitalLoad.OutputModes.VLH, DelayMS = 12.5, DurationMS = 40 }));
-                Assert.Equal("0SCL S1 FFFF 0 2.5 1.5 3.5 1.75 SQ SQ", WireText(new SetupSquibLoad(rack)
-                {
-                    ModuleIndex = 0, DurationMS = 2.5, SquibResistanceMin = 1.5, SquibResistanceMax = 3.5, OutputCurrent = 1.75
-                }));
-            });
-        }
-
         [Theory]
         [InlineData(1.0, 350, "350%10")]
         [InlineData(10.0, 350, "350")]
         public void ShuntEmulationValueFollowsGainAndPosition(double gain, int position, string shunt)
         {
+            using var culture = CommaCulture.Use();
             var load = new SetupChannelLoad(new TdasRackStandIn("RK-4", 1)) { ModuleIndex = 0, Gain = gain, ShuntPosition = position };
             Assert.EndsWith(" " + shunt, WireText(load));
         }

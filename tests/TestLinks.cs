@@ -41,24 +41,24 @@ namespace DASLib.Tests
         }
     }
 
-    static class CommaCulture
+    /// <summary>
+    /// Puts de-DE, whose decimal separator is a comma, in place of the current culture until
+    /// disposed: the job tests with decimals run under it, since the rack writes and reads a '.'.
+    /// </summary>
+    sealed class CommaCulture : IDisposable
     {
-        /// <summary>
-        /// Runs the action under de-DE, whose decimal separator is a comma, and puts the culture
-        /// back after.
-        /// </summary>
-        public static void Run(Action action)
+        readonly CultureInfo _saved = CultureInfo.CurrentCulture;
+
+        public static CommaCulture Use()
         {
-            CultureInfo saved = CultureInfo.CurrentCulture;
+            var use = new CommaCulture();
             CultureInfo.CurrentCulture = new CultureInfo("de-DE");
-            try
-            {
-                action();
-            }
-            finally
-            {
-                CultureInfo.CurrentCulture = saved;
-            }
+            return use;
+        }
+
+        public void Dispose()
+        {
+            CultureInfo.CurrentCulture = _saved;
         }
     }
 }
