@@ -96,9 +96,9 @@ namespace RALMEDEX.DASLib.Command
                 // Tokens are split on single spaces. A token holding exactly one '=' is read as a
                 // flag, and any other token is read as a status word.
                 string[] parts = ResponseData.Split(new char[] { ' ' });
-                foreach (string toke in parts)
+                foreach (string token in parts)
                 {
-                    string[] vals = toke.Split(new char[] { '=' });
+                    string[] vals = token.Split(new char[] { '=' });
                     if (2 == vals.Length)
                     {
                         switch (vals[0])
@@ -106,22 +106,22 @@ namespace RALMEDEX.DASLib.Command
                             case "LP":
                                 // Any value other than "N" sets the flag. "Y", an empty value and
                                 // any unknown text all count as true.
-                                _lowPower = 0 != (vals[1] != "N" ? 1 : 0);
+                                _lowPower = vals[1] != "N";
                                 break;
                             case "MF":
-                                _moduleFault = 0 != (vals[1] != "N" ? 1 : 0);
+                                _moduleFault = vals[1] != "N";
                                 break;
                             case "RF":
-                                _rackFault = 0 != (vals[1] != "N" ? 1 : 0);
+                                _rackFault = vals[1] != "N";
                                 break;
                             case "TF":
-                                _hardwareTrigger = 0 != (vals[1] != "N" ? 1 : 0);
+                                _hardwareTrigger = vals[1] != "N";
                                 break;
                             case "SR":
-                                _startRecord = 0 != (vals[1] != "N" ? 1 : 0);
+                                _startRecord = vals[1] != "N";
                                 break;
                             case "LT":
-                                _levelTrigger = 0 != (vals[1] != "N" ? 1 : 0);
+                                _levelTrigger = vals[1] != "N";
                                 break;
                         }
                     }
@@ -129,7 +129,7 @@ namespace RALMEDEX.DASLib.Command
                     {
                         // STATUS is only a label and is skipped. An unknown word throws and leaves
                         // the fields already parsed set to their new values.
-                        switch (toke)
+                        switch (token)
                         {
                             case "STATUS":
                                 break;
@@ -161,7 +161,7 @@ namespace RALMEDEX.DASLib.Command
                                 _status = ARMStatus.CAL;
                                 break;
                             default:
-                                throw new InvalidCastException("invalid status " + toke);
+                                throw new InvalidCastException("invalid status " + token);
                         }
                     }
                 }
