@@ -79,7 +79,7 @@ namespace RALMEDEX.DASLib.Command
                 set { _postADWaitTime = value; }
             }
 
-            private string _triggerType = RALMEDEX.DASLib.Command.TDAS.SetupDASLoad.TriggerTypes.HW.ToString();
+            private string _triggerType = SetupDASLoad.TriggerTypes.HW.ToString();
 
             public string TriggerType
             {
@@ -94,7 +94,7 @@ namespace RALMEDEX.DASLib.Command
                 set { _triggerChannel = value; }
             }
 
-            private string _triggerMode = RALMEDEX.DASLib.Command.TDAS.SetupDASLoad.TriggerModes.GT.ToString();
+            private string _triggerMode = SetupDASLoad.TriggerModes.GT.ToString();
             public string TriggerMode
             {
                 get { return _triggerMode; }

@@ -222,7 +222,7 @@ namespace RALMEDEX.DASLib.Command.TDAS
 
             // The reply must hold at least eleven tokens; fewer throw IndexOutOfRangeException,
             // and a non-numeric token throws from Parse.
-            string[] parts = RALMEDEX.DASLib.Command.TDAS.SetupDASRead.SmartSplit(ResponseData);
+            string[] parts = SetupDASRead.SmartSplit(ResponseData);
 
             // Enum.GetValues returns the members in value order, so parts[0] is ArmMode, parts[1]
             // SampleRate, and so on to parts[10] TestDescription.
