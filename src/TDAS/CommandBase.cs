@@ -86,7 +86,7 @@ namespace RALMEDEX.DASLib.Command.TDAS
             // the echo is all payload, and an echo with nothing after it gives "".
             int length = commandBase.GetCommandString(0).Length + 1;
             int from = commandStart < 0 ? 0 : commandStart + length;
-            this._responseData = dataReceived.Substring(from, Math.Max(endIndex - from, 0)).TrimStart(new char[0]);
+            this._responseData = dataReceived.Substring(from, Math.Max(endIndex - from, 0)).TrimStart();
             // The check ignores case and leading whitespace. The exception leaves _responseData
             // set, so later reads return the error text without throwing.
             if (this._responseData.ToLower().Trim().StartsWith("err"))

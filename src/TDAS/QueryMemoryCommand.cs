@@ -88,12 +88,12 @@ namespace RALMEDEX.DASLib.Command.TDAS
             {
                 // Reports 90% of the reported free memory, e.g. 100 MB free becomes 94371840
                 // bytes.
-                _availableRamBytes = Convert.ToUInt64((double)0.9 * ParseDouble(tokens[1]));
+                _availableRamBytes = Convert.ToUInt64(0.9 * ParseDouble(tokens[1]));
             }
             else if (tokens.Length == 1)
             {
                 //FREE IS NOT IN THE RESPONSE!
-                _availableRamBytes = Convert.ToUInt64((double)0.9 * TotalRamBytes);
+                _availableRamBytes = Convert.ToUInt64(0.9 * TotalRamBytes);
             }
         }
 

@@ -562,7 +562,7 @@ namespace RALMEDEX.DASLib.Command.TDAS
 		{
 			// Parses as an integer, so only the whole values the setter writes can be read back.
 			get
-			{ return Convert.ToDouble( Int32.Parse( new string( _commandString.ExcitationSetting ) ) ); }
+			{ return Int32.Parse( new string( _commandString.ExcitationSetting ) ); }
 			set
 			{
 				// Exact comparisons: 2.5 or 4.9999 throws. A setting of 10 is sent as two

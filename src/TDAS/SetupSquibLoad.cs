@@ -224,13 +224,13 @@ namespace RALMEDEX.DASLib.Command.TDAS
         public Boolean BypassCurrentFilter
         {
             // true sends 'B' and false sends 'F'. The default before any set is 'F'.
-            set { _commandString.CurrentFilterOption = (value == true ? 'B' : 'F'); }
+            set { _commandString.CurrentFilterOption = (value ? 'B' : 'F'); }
         }
 
         public Boolean VoltageFilter
         {
             // Uses the same 'B'/'F' letters as the current filter: true filters, false bypasses.
-            set { _commandString.VoltageFilterOption = (value == true ? 'F' : 'B'); }
+            set { _commandString.VoltageFilterOption = (value ? 'F' : 'B'); }
         }
 
         public Double DelayMS

@@ -253,7 +253,7 @@ namespace RALMEDEX.DASLib.Command.TDAS
 			// Enum.Parse throws if the stored text is not an ARMMode name; the setter only ever
 			// stores valid names.
 			get { return (ARMMode)Enum.Parse( typeof( ARMMode ), _CommandString.ArmMode ); }
-			set { _CommandString.ArmMode = ( value ).ToString(); }
+			set { _CommandString.ArmMode = value.ToString(); }
 		}
 
 		public long SampleRate

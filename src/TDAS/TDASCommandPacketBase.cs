@@ -144,7 +144,7 @@ namespace RALMEDEX.DASLib.Command.TDAS
                 }
                 if (_moduleIndex != ' ')
                 {
-                    commandStream.WriteByte(Convert.ToByte(Convert.ToByte(_moduleIndex)));
+                    commandStream.WriteByte(Convert.ToByte(_moduleIndex));
                 }
             }
 

@@ -105,7 +105,7 @@ namespace RALMEDEX.DASLib.Command.TDAS
                     // An entry that does not parse becomes NaN, which keeps the array positions
                     // aligned with the reply order. The rack writes a '.' decimal point.
                     bool success = Double.TryParse(resistanceList[x], CultureInfo.InvariantCulture, out result);
-                    if (success == true)
+                    if (success)
                     {
                         _resistanceOhms[x] = result;
                     }
