@@ -163,10 +163,9 @@ namespace RALMEDEX.DASLib.Command.TDAS
                 return;
             try
             {
-                string textToLog = "";
                 // Index {6} (milliseconds) is never referenced in the format, so timestamps have
                 // one-second resolution.
-                textToLog = string.Format("{0:0000}-{1:00}-{2:00} {3:00}:{4:00}:{5:00} ({7}) [{8}] {9}\r\n", DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, DateTime.Now.Hour, DateTime.Now.Minute, DateTime.Now.Second, DateTime.Now.Millisecond, this.recorder.ConnectString, this.GetCommandPacket().SequenceNumber, message);
+                string textToLog = string.Format("{0:0000}-{1:00}-{2:00} {3:00}:{4:00}:{5:00} ({7}) [{8}] {9}\r\n", DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, DateTime.Now.Hour, DateTime.Now.Minute, DateTime.Now.Second, DateTime.Now.Millisecond, this.recorder.ConnectString, this.GetCommandPacket().SequenceNumber, message);
                 _logger.LogMessage(textToLog);
             }
             catch (Exception)
