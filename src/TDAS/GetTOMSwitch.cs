@@ -68,18 +68,18 @@ namespace RALMEDEX.DASLib.Command.TDAS
 
         public GetTOMSwitch(ICommunication sock) : base(sock)
         {
-            var tmp = new TDASCommandPacketBase(new GetTOMSwitchCommandString());
-            base.baseCommand = tmp;
+            var command = new TDASCommandPacketBase(new GetTOMSwitchCommandString());
+            base.baseCommand = command;
             // RebuildBytes makes ToBytes regenerate the command bytes on every send, so a changed
             // ModuleIndex or parameter is not lost to a cached byte array.
-            tmp.RebuildBytes = true;
+            command.RebuildBytes = true;
         }
 
         public GetTOMSwitch(ICommunication sock, int msTimeout) : base(sock, msTimeout)
         {
-            var tmp = new TDASCommandPacketBase(new GetTOMSwitchCommandString());
-            base.baseCommand = tmp;
-            tmp.RebuildBytes = true;
+            var command = new TDASCommandPacketBase(new GetTOMSwitchCommandString());
+            base.baseCommand = command;
+            command.RebuildBytes = true;
         }
 
         protected override void ProcessData()

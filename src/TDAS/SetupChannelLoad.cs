@@ -276,11 +276,11 @@ namespace RALMEDEX.DASLib.Command.TDAS
 			// the above generate SCL in the order that is correct for regular shunt mode
 
 			// a shunt resistance replacement value
-			double value = double.Parse( new string( _gain ), CultureInfo.InvariantCulture );
+			double gain = double.Parse( new string( _gain ), CultureInfo.InvariantCulture );
 			
 			int iTargetADC;
 			
-			string shuntInfo = GetShuntValueString( value, iShuntPosition, ActualRange, out iTargetADC, IsG5 );
+			string shuntInfo = GetShuntValueString( gain, iShuntPosition, ActualRange, out iTargetADC, IsG5 );
 
 			foreach( char c in shuntInfo )
 			{

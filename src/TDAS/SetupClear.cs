@@ -85,7 +85,7 @@ namespace RALMEDEX.DASLib.Command.TDAS
 						  response.ToBytes()
 							 );
 
-            TDASCommandPacketBase c = (baseCommand as TDASCommandPacketBase);
+            TDASCommandPacketBase command = (baseCommand as TDASCommandPacketBase);
 
 			// The response is cut after the marker and before the last CRLF.
 			int iStart = strResponse.IndexOf( "SETUP: CLEAR" );
@@ -93,7 +93,7 @@ namespace RALMEDEX.DASLib.Command.TDAS
 			// The offset is the command keyword length plus 2; for "SETUP CLEAR" that is 13, which
 			// skips past "SETUP: CLEAR" and one more character. This only lines up because the
 			// echo has exactly one more character than the keyword.
-			int tagOffset = c.GetCommandString( 0 ).Length + 2;
+			int tagOffset = command.GetCommandString( 0 ).Length + 2;
 
 			_responseData =
 					strResponse.Substring(

@@ -24,7 +24,7 @@ namespace RALMEDEX.DASLib.Command.TDAS
         /// NaN marks "not yet parsed" for this field only; the other properties use a null reply as
         /// that marker.
         /// </summary>
-        double _capacitorDischargeFrequence = double.NaN;
+        double _capacitorDischargeFrequency = double.NaN;
         #endregion FIELDS
 
         #region PROPERTIES
@@ -152,11 +152,11 @@ namespace RALMEDEX.DASLib.Command.TDAS
         {
             get
             {
-                if (double.IsNaN(_capacitorDischargeFrequence))
+                if (double.IsNaN(_capacitorDischargeFrequency))
                 {
                     ProcessData();
                 }
-                return _capacitorDischargeFrequence;
+                return _capacitorDischargeFrequency;
             }
         }
 
@@ -197,16 +197,16 @@ namespace RALMEDEX.DASLib.Command.TDAS
         #region CONSTRUCTORS
         public SetupTOMDASRead(ICommunication sock) : base(sock)
         {
-            var tmp = new TDASCommandPacketBase(new SetupTOMDASReadCommandString());
-            tmp.RebuildBytes = true;
-            base.baseCommand = tmp;
+            var command = new TDASCommandPacketBase(new SetupTOMDASReadCommandString());
+            command.RebuildBytes = true;
+            base.baseCommand = command;
         }
 
         public SetupTOMDASRead(ICommunication sock, int msTimeout) : base(sock, msTimeout)
         {
-            var tmp = new TDASCommandPacketBase(new SetupTOMDASReadCommandString());
-            tmp.RebuildBytes = true;
-            base.baseCommand = tmp;
+            var command = new TDASCommandPacketBase(new SetupTOMDASReadCommandString());
+            command.RebuildBytes = true;
+            base.baseCommand = command;
         }
 
         protected override void ProcessData()
@@ -287,7 +287,7 @@ namespace RALMEDEX.DASLib.Command.TDAS
                         }
                         break;
                     case FIELDS.CapacitorDischargeFrequency:
-                        _capacitorDischargeFrequence = double.Parse(s, CultureInfo.InvariantCulture);
+                        _capacitorDischargeFrequency = double.Parse(s, CultureInfo.InvariantCulture);
                         break;
                     default:
                         throw new NotSupportedException($"Unknown SDL parameter {f}");

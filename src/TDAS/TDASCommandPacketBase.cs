@@ -40,7 +40,7 @@ namespace RALMEDEX.DASLib.Command.TDAS
         /// A space means "no module"; otherwise it is a single digit 0 to 9.
         /// </summary>
         private char _moduleIndex = ' ';
-        private readonly byte[] _memmoryAddress = GENERIC_MEMORY_ADDRESS;
+        private readonly byte[] _memoryAddress = GENERIC_MEMORY_ADDRESS;
 
         #endregion FIELDS
 
@@ -126,7 +126,7 @@ namespace RALMEDEX.DASLib.Command.TDAS
             commandStream.Write(BitConverter.GetBytes(_ReplyWait), 0, sizeof(int));
             commandStream.Write(_Reserved, 0, _Reserved.Length);
             commandStream.Write(BitConverter.GetBytes(IPAddress.HostToNetworkOrder(_rackId)), 0, 4);
-            commandStream.Write(_memmoryAddress, 0, _memmoryAddress.Length);
+            commandStream.Write(_memoryAddress, 0, _memoryAddress.Length);
 
             if (RackCommand)
             {

@@ -106,13 +106,13 @@ namespace RALMEDEX.DASLib.Command.TDAS
 						  response.ToBytes()
 							 );
 
-            TDASCommandPacketBase c = (baseCommand as TDASCommandPacketBase);
+            TDASCommandPacketBase command = (baseCommand as TDASCommandPacketBase);
 
 			int iStart = strResponse.IndexOf( "TEST: PREPARE" );
 			int iEnd = strResponse.LastIndexOf( "\r\n" );
 			// With "TEST PREPARE" (12 characters) the offset is 14, which skips "TEST: PREPARE"
 			// and one more character.
-			int tagOffset = c.GetCommandString( 0 ).Length + 2;
+			int tagOffset = command.GetCommandString( 0 ).Length + 2;
 
 			_responseData =
 					strResponse.Substring(
