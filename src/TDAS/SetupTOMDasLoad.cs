@@ -32,7 +32,7 @@ namespace RALMEDEX.DASLib.Command.TDAS
 		private double _preTriggerTimeInSeconds;
 		private double _postTriggerTimeInSeconds;
 		private double _waitTime = 10.0;
-		private string _triggerMode = Enum.GetName( typeof( SetupTOMDASLoad.TriggerTypes ), SetupTOMDASLoad.TriggerTypes.BUS );
+		private string _triggerType = Enum.GetName( typeof( SetupTOMDASLoad.TriggerTypes ), SetupTOMDASLoad.TriggerTypes.BUS );
 		private string _testId;
 		private string _testConfig;
 		private double _capacitorDischarge = 80.0;
@@ -101,10 +101,10 @@ namespace RALMEDEX.DASLib.Command.TDAS
 			set { _waitTime = value; }
 		}
 
-		public string TriggerMode
+		public string TriggerType
 		{
-			get { return _triggerMode; }
-			set { _triggerMode = value; }
+			get { return _triggerType; }
+			set { _triggerType = value; }
 		}
 
 		public string TestId
@@ -112,20 +112,20 @@ namespace RALMEDEX.DASLib.Command.TDAS
 			get { return _testId; }
 			set
 			{
-				string key = value;
+				string testId = value;
 				// A value with a space is wrapped in quotes so it stays one token in the
 				// space-separated command; a value already starting with a quote is left alone.
-				if ( key.Contains( ' ' ) && !key.StartsWith( "\"" ) )
+				if ( testId.Contains( ' ' ) && !testId.StartsWith( "\"" ) )
 				{
-					key = string.Format( "\"{0}\"", key );
+					testId = string.Format( "\"{0}\"", testId );
 				}
 				// The length check runs after quoting, so a 239-character id with a space becomes
 				// 241 characters and throws.
-				if ( key.Length > 240 )
+				if ( testId.Length > 240 )
 				{
 					throw new OverflowException( "too many characters in test id, must be < 240" );
 				}
-				_testId = key;
+				_testId = testId;
 			}
 		}
 
@@ -197,7 +197,7 @@ namespace RALMEDEX.DASLib.Command.TDAS
                 PreTriggerTimeInSeconds, 
                 PostTriggerTimeInSeconds, 
                 WaitTime, 
-                TriggerMode, 
+                TriggerType, 
                 CapacitorDischarge, 
                 TestId, 
                 TestConfig );
@@ -225,7 +225,7 @@ namespace RALMEDEX.DASLib.Command.TDAS
 		}
 
 		/// <summary>
-		/// Trigger Mode Enum
+		/// Trigger Type Enum
 		/// </summary>
 		public enum TriggerTypes
 		{
@@ -298,8 +298,8 @@ namespace RALMEDEX.DASLib.Command.TDAS
 
 		public TriggerTypes TriggerType
 		{
-			get { return (TriggerTypes)Enum.Parse( typeof( TriggerTypes ), _CommandString.TriggerMode ); }
-			set { _CommandString.TriggerMode = value.ToString(); }
+			get { return (TriggerTypes)Enum.Parse( typeof( TriggerTypes ), _CommandString.TriggerType ); }
+			set { _CommandString.TriggerType = value.ToString(); }
 		}
 
 		public string TestId
