@@ -22,8 +22,5 @@ namespace RALMEDEX.DASLib.Command.TDAS
             get { return "Quit Monitoring Data - Q"; }
         }
         #endregion COMMAND STRING IMPLEMENTATIONS
-
-        #region CONSTRUCTORS
-        #endregion CONSTRUCTORS
     }
 }

@@ -19,8 +19,5 @@ namespace RALMEDEX.DASLib.Command.TDAS
             get { return "Single Sample - SS"; }
         }
         #endregion COMMAND STRING IMPLEMENTATIONS
-
-        #region CONSTRUCTORS
-        #endregion CONSTRUCTORS
     }
 }

@@ -1,3 +1,0 @@
-namespace RALMEDEX.DASLib.Command.TDAS
-{
-}
