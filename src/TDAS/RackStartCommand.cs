@@ -17,8 +17,8 @@ namespace RALMEDEX.DASLib.Command.TDAS
 		public RackStartCommand( ICommunication sock )
 			: base( sock )
 		{
-            // RackStartCommandString is not shown in this file, so the packet content comes
-            // entirely from that class; this command adds no parameters of its own.
+            // The packet content comes entirely from RackStartCommandString; this command adds no
+            // parameters of its own.
             TDASCommandPacketBase baseCommand = new TDASCommandPacketBase(new RackStartCommandString());
 			// RebuildBytes is set so the packet bytes are regenerated from the command string
 			// object rather than reused from an earlier build.

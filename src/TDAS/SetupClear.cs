@@ -56,8 +56,6 @@ namespace RALMEDEX.DASLib.Command.TDAS
 			: base( sock )
 		{
             TDASCommandPacketBase baseCommand = new TDASCommandPacketBase(new SetupClearCommandString());
-			// Here baseCommand is assigned before RebuildBytes is set; the order makes no
-			// difference because it is the same object.
 			this.baseCommand = baseCommand;
 			baseCommand.RebuildBytes = true;
 		}
