@@ -10,20 +10,15 @@ namespace RALMEDEX.DASLib.Command.TDAS
     /// </summary>
     public partial class SetupDASLoad : CommandBase
     {
-        /// <summary>
-        /// Index 0 is the only command-string object in the packet.
-        /// </summary>
-        private SetupDASLoadCommandString _Command { get { return (this.baseCommand as TDASCommandPacketBase).GetCommandStringObject(0) as SetupDASLoadCommandString; } }
-
-        public uint AAFFilter_Frequency { set { _Command.HardwareAAFilter = (int)value; } }
-        public double PostADWaitSeconds { set { _Command.PostADWaitTime= value; } }
+        public uint AAFFilter_Frequency { set { _CommandString.HardwareAAFilter = (int)value; } }
+        public double PostADWaitSeconds { set { _CommandString.PostADWaitTime= value; } }
         /// <summary>
         /// 1 to 1000 samples.
         /// </summary>
-        public uint TriggerSamples { set { _Command.NumberOfTriggerSamples = (int)value; } }
+        public uint TriggerSamples { set { _CommandString.NumberOfTriggerSamples = (int)value; } }
         /// <summary>
         /// At most 240 characters. A value with a space is quoted, and the two quotes count.
         /// </summary>
-        public string TestID { set { _Command.TestId = value; } }
+        public string TestID { set { _CommandString.TestId = value; } }
     }
 }
