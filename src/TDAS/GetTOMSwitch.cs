@@ -81,6 +81,7 @@ namespace RALMEDEX.DASLib.Command.TDAS
             base.baseCommand = command;
             command.RebuildBytes = true;
         }
+        #endregion CONSTRUCTORS
 
         protected override void ProcessData()
         {
@@ -130,7 +131,6 @@ namespace RALMEDEX.DASLib.Command.TDAS
                 }
             }
         }
-        #endregion CONSTRUCTORS
     }
 
 }

@@ -72,6 +72,8 @@ namespace RALMEDEX.DASLib.Command.TDAS
             base.baseCommand = new TDASCommandPacketBase(new MonitorDataCommandString());
             _command.RebuildBytes = true;
         }
+        #endregion CONSTRUCTORS
+
         public void Execute()
         {
             this.Execute(CommandCallback, this);
@@ -84,7 +86,6 @@ namespace RALMEDEX.DASLib.Command.TDAS
         {
             return CommandReceiveAction.CONTINUE_READING;
         }
-        #endregion CONSTRUCTORS
 
 
     }

@@ -208,6 +208,7 @@ namespace RALMEDEX.DASLib.Command.TDAS
             command.RebuildBytes = true;
             base.baseCommand = command;
         }
+        #endregion CONSTRUCTORS
 
         protected override void ProcessData()
         {
@@ -294,6 +295,5 @@ namespace RALMEDEX.DASLib.Command.TDAS
                 }
             }
         }
-        #endregion CONSTRUCTORS
     }
 }

@@ -27,7 +27,7 @@ namespace RALMEDEX.DASLib.Command.TDAS
             set { _testType = value; }
         }
 
-        #region ICommandString Members
+        #region COMMAND STRING IMPLEMENTATIONS
 
         protected override string _CommandDescription
         {
@@ -39,7 +39,7 @@ namespace RALMEDEX.DASLib.Command.TDAS
             get { return "TEST CHANNEL READ"; }
         }
 
-        #endregion ICommandString Members
+        #endregion COMMAND STRING IMPLEMENTATIONS
 
         /// <summary>
         /// Unlike the run command, a negative index is sent as the number itself, not "ALL".

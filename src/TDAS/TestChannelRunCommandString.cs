@@ -27,7 +27,7 @@ namespace RALMEDEX.DASLib.Command.TDAS
             set { _testType = value; }
         }
 
-        #region ICommandString Members
+        #region COMMAND STRING IMPLEMENTATIONS
 
         protected override string _CommandDescription
         {
@@ -39,7 +39,7 @@ namespace RALMEDEX.DASLib.Command.TDAS
             get { return "TEST CHANNEL RUN"; }
         }
 
-        #endregion ICommandString Members
+        #endregion COMMAND STRING IMPLEMENTATIONS
 
         public override byte[] GetParameters()
         {

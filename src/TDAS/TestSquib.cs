@@ -19,7 +19,7 @@ namespace RALMEDEX.DASLib.Command.TDAS
             set { _channelIndex = value; }
         }
 
-        #region ICommandString Members
+        #region COMMAND STRING IMPLEMENTATIONS
 
         protected override string _CommandDescription
         {
@@ -31,7 +31,7 @@ namespace RALMEDEX.DASLib.Command.TDAS
             get { return "TS"; }
         }
 
-        #endregion ICommandString Members
+        #endregion COMMAND STRING IMPLEMENTATIONS
 
         public TestSquibCommandString()
             : base()

@@ -7,7 +7,7 @@ namespace RALMEDEX.DASLib.Command.TDAS
 {
     internal class TestSquibArrayCommandString : CommandString
     {
-        #region ICommandString Members
+        #region COMMAND STRING IMPLEMENTATIONS
 
         protected override string _CommandDescription
         {
