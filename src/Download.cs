@@ -14,7 +14,6 @@ namespace RALMEDEX.DASLib.Command
         {
             bool _bCurrent = false;
             bool _bVoltageOrInsertion = false;
-            const int DMA_SIZE = 1024;
             int _channel = 0;
             long _firstPoint = 0;
             long _lastPoint = 0;
@@ -73,7 +72,7 @@ namespace RALMEDEX.DASLib.Command
                 StringBuilder sb = new StringBuilder();
                 sb.Append(" ");
                 // The transfer block size is always sent as 1024.
-                sb.Append(DMA_SIZE);
+                sb.Append(MDB_BLOCK.DMA_SIZE);
                 sb.Append(" ");
                 // The current download takes priority. If both flags are set, only "I" is sent,
                 // and if neither is set, the channel number follows the space directly.
